@@ -1,0 +1,48 @@
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using SelleRix.FileIO;
+using SelleRix.Model;
+using SelleRix.Service;
+using SkiaSharp;
+
+namespace SelleRix.View.ShiftPlanView;
+
+public partial class ShiftPlanViewer : Window
+{
+    private readonly AppService _appService;
+    private readonly ShiftPlan _model;
+    private readonly SKImage _image;
+
+    public ShiftPlanViewer (AppService appService, ShiftPlan shiftPlan)
+    {
+        InitializeComponent();
+        _appService = appService;
+        _model = shiftPlan;
+        // Rendered once here. The image tab and both exports reuse this same image, so saving
+        // writes what is shown.
+        _image = ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Emblem.ttf");
+
+        InitListView();
+        InitImageView();
+    }
+
+    private void InitListView()
+    {
+        // Each "; "-separated part of the plan's text becomes one list row, so this separator must
+        // match what ToString produces.
+        string[] printableShiftPlan = _model.ToString().Split ("; ");
+        ListViewShifts.ItemsSource = printableShiftPlan;
+    }
+
+    private void InitImageView()
+    {
+        ImageView.Source = ShiftPlanIO.ConvertToIImage(_image);
+    }
+
+    private void ButtonSaveShiftPlan_Click (object sender, RoutedEventArgs e)
+    {
+        int id = _appService.ShiftPlanService.GetNextID();
+        ShiftPlanIO.ExportShiftPlan (_image, id, "Emblem.ttf");
+        ShiftPlanIO.ExportShiftPlan (_image, id, "Roboto.ttf");
+    }
+}
