@@ -82,8 +82,6 @@ public static class TimesheetIO
 
         foreach (var person in persons)
         {
-            // EPPlus needs the license context set before an ExcelPackage is created.
-            ExcelPackage.LicenseContext = LicenseContext.Commercial;
             string dirPath = "Data/Output/Timesheets/" + person.FirstName;
 
             foreach (var timesheet in person.Timesheets)
