@@ -72,6 +72,7 @@ public class Shift : INotifyPropertyChanged
         {
             _startTime = value;
             OnPropertyChanged(nameof(StartTime));
+            OnPropertyChanged(nameof(Time));
         }
     }
 
@@ -82,6 +83,7 @@ public class Shift : INotifyPropertyChanged
         {
             _endTime = value;
             OnPropertyChanged(nameof(EndTime));
+            OnPropertyChanged(nameof(Time));
         }
     }
 

@@ -64,7 +64,12 @@ namespace SelleRix.Service
                 shift.MinPersonCount = minPersonCount;
             }
         }
-        public void RemoveShift(Shift shift) => _shifts.Remove(shift);
+        public void RemoveShift(Shift shift)
+        {
+            foreach (var person in shift.Persons)
+                person.RemoveShift(shift);
+            _shifts.Remove(shift);
+        }
         public void SetPeronssForShift(Shift shift, IEnumerable<Person> persons)
         {
             // Old persons are unlinked before ClearPersons, because after clearing there is no
@@ -105,7 +110,7 @@ namespace SelleRix.Service
         public void RemovePerson(Person person)
         {
             foreach (var shift in _shifts)
-                shift.Persons.Remove(person);
+                shift.RemovePerson(person);
         }
     }
 }

@@ -19,6 +19,8 @@ public partial class FilterSelector : Window
     {
         InitializeComponent();
         _appService = appService;
+        TextBoxHoursInRow.AddHandler(TextInputEvent, TextBox_PreviewTextInput, RoutingStrategies.Tunnel);
+        TextBoxMaxDays.AddHandler(TextInputEvent, TextBox_PreviewTextInput, RoutingStrategies.Tunnel);
         InitFilters();
         ComboBoxFilters.ItemsSource = _filters.Keys;
         CheckComboBoxPersonSelector.ItemsSource = _appService.PersonService.GetPersonList();

@@ -15,6 +15,7 @@ public partial class PersonCreator : Window
         InitializeComponent();
         
         _appService = appService;
+        TextBoxHours.AddHandler(TextInputEvent, TextBoxHours_PreviewTextInput, RoutingStrategies.Tunnel);
 
         ComboBoxTimeSheetSource.Items.Add(Constants.TimeSheetSourceRandom);
         ComboBoxTimeSheetSource.Items.Add(Constants.TimeSheetSourceGoogle);

@@ -18,6 +18,7 @@ public partial class PersonEditor : Window
         InitializeComponent();
         _model = person;
         _appService = appService;
+        TextBoxHours.AddHandler(TextInputEvent, TextBoxHours_PreviewTextInput, RoutingStrategies.Tunnel);
 
         TextBoxName.Text = _model.FirstName;
         TextBoxSurname.Text = _model.Surname;
