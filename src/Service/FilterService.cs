@@ -52,7 +52,8 @@ namespace SelleRix.Service
             List<ShiftPlan> shiftPlans = _appService.ShiftPlanService.GetAllShiftPlans().ToList();
             ConcurrentBag<ShiftPlan> removeItems = new();
             // Each worker collects matches in its own list and merges them into the bag once. A
-            // plan that breaks the rule for several persons is collected once per person.
+            // plan that breaks the rule for several persons is collected once per person, and
+            // RemoveFromList records it once.
             Parallel.ForEach(_persons, () => new List<ShiftPlan>(), (person, _, localList) =>
             {
                 foreach (ShiftPlan shiftPlan in shiftPlans)
@@ -284,6 +285,7 @@ namespace SelleRix.Service
         /// </summary>
         private void RemoveFromList(string sender, List<ShiftPlan> removeItems)
         {
+            removeItems = removeItems.Distinct().ToList();
             Filters.Add(new(sender, removeItems));
             foreach (ShiftPlan shiftPlan in removeItems)
                 _appService.ShiftPlanService.GetShiftPlans().Remove(shiftPlan);

@@ -35,6 +35,10 @@ public partial class FilterSelector : Window
         _filters = new Dictionary<string, (Action, Action)>
         {
             {
+                "MinHoursInRow", (_appService.FilterService.FilterMinHoursInRow,
+                    FilterMinHoursInRowSelected)
+            },
+            {
                 "IfShiftThenShift", (_appService.FilterService.FilterIfShiftThenShift,
                     IfShiftThenShiftInRowSelected)
             },

@@ -176,11 +176,17 @@ public partial class MirovioShiftPlannerMainWindow : Window
     private void ButtonResetAllFilters_Click(object? sender, RoutedEventArgs e)
     {
         // The plan list is reset before the filters, and the filter panel and map are cleared
-        // directly rather than through Remove notifications.
+        // directly rather than through Remove notifications. Both services swap in new
+        // collections, so the window subscribes to those and refills the plan list from them.
         _appService.ShiftPlanService.ResetShiftPlanList();
         _appService.FilterService.ResetAllFilters();
         StackPanelFilterList.Children.Clear();
         _filters.Clear();
+        _appService.ShiftPlanService.GetShiftPlans().CollectionChanged += ShiftPlansChanged;
+        _appService.FilterService.Filters.CollectionChanged += FilterListChanged;
+        ListViewShiftPlans.Items.Clear();
+        foreach (var shiftPlan in _appService.ShiftPlanService.GetShiftPlans())
+            ListViewShiftPlans.Items.Add(shiftPlan);
     }
 
     private void ButtonSaveShiftPlans_Click(object? sender, RoutedEventArgs e)
