@@ -125,8 +125,8 @@ public static class TimesheetIO
                     {
                         // Column D is end minus start, F subtracts the break in E, and F48 totals
                         // the month.
-                        worksheet.Cells[row, 4].Formula = $"=SUM(C{row}-B{row})";
-                        worksheet.Cells[row, 6].Formula = $"=SUM(D{row}-E{row})";
+                        worksheet.Cells[row, 4].Formula = $"SUM(C{row}-B{row})";
+                        worksheet.Cells[row, 6].Formula = $"SUM(D{row}-E{row})";
                     }
                     worksheet.Cells[48, 6].Formula = $"SUM(F17:F47)";
                     

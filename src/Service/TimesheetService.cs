@@ -20,6 +20,13 @@ public class TimesheetService(AppService appService)
     private const string HolidayApiUriPart1 = "https://feiertage-api.de/api/?jahr=";
     private const string HolidayApiUriPart2 = "&nur_land=";
 
+    /// <summary>
+    /// Google's flow settings, with the token server taken from GOOGLE_TOKEN_URI when it is set.
+    /// </summary>
+    private class FlowInitializer() : GoogleAuthorizationCodeFlow.Initializer(GoogleAuthConsts.OidcAuthorizationUrl,
+        Environment.GetEnvironmentVariable("GOOGLE_TOKEN_URI") ?? GoogleAuthConsts.OidcTokenUrl,
+        GoogleAuthConsts.RevokeTokenUrl);
+
     public async Task GenerateGoogleTimeSheets(List<Person> persons, bool randomize)
     {
         var googleApis = GoogleApiLoader.ReadFile();
@@ -47,7 +54,7 @@ public class TimesheetService(AppService appService)
                 RefreshToken = refreshToken
             };
 
-            credential = new UserCredential(new GoogleAuthorizationCodeFlow(new GoogleAuthorizationCodeFlow.Initializer
+            credential = new UserCredential(new GoogleAuthorizationCodeFlow(new FlowInitializer
             {
                 ClientSecrets = clientSecrets
             }), "user", token);
@@ -71,7 +78,8 @@ public class TimesheetService(AppService appService)
         var service = new CalendarService(new BaseClientService.Initializer
         {
             HttpClientInitializer = credential,
-            ApplicationName = "MirovioShiftPlanner"
+            ApplicationName = "MirovioShiftPlanner",
+            BaseUri = Environment.GetEnvironmentVariable("GOOGLE_CALENDAR_URI")
         });
 
         foreach (var person in persons)
@@ -241,7 +249,7 @@ public class TimesheetService(AppService appService)
     private async Task<List<DateTime>> GetHolidays()
     {
         List<DateTime> holidays = [];
-        var url = $"{HolidayApiUriPart1}{DateTime.Now.Year}{HolidayApiUriPart2}HE";
+        var url = $"{Environment.GetEnvironmentVariable("HOLIDAY_API_URI") ?? HolidayApiUriPart1}{DateTime.Now.Year}{HolidayApiUriPart2}HE";
 
         using HttpClient client = new();
 
