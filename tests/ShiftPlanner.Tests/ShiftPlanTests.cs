@@ -176,8 +176,10 @@ public class ShiftPlanTests
         Assert.StartsWith("Monday 09:00 - 13:00 (", rows[0]);
         Assert.Equal(new Avalonia.PixelSize(1000, 850), ((Bitmap)viewer.Find<Image>("ImageView").Source!).PixelSize);
         viewer.Click("ButtonSaveShiftPlan");
-        foreach (var font in new[] { "Emblem.ttf", "Roboto.ttf" })
-            Assert.Single(Directory.GetFiles($"Data/Output/ShiftPlans/{font}", "ShiftPlan_*.png"));
+        var saved = new[] { "Emblem.ttf", "Roboto.ttf" }
+            .Select(font => File.ReadAllBytes(Assert.Single(Directory.GetFiles($"Data/Output/ShiftPlans/{font}", "ShiftPlan_*.png"))))
+            .ToList();
+        Assert.NotEqual(saved[0], saved[1]);
     }
 
     [AvaloniaFact]

@@ -18,7 +18,7 @@ public partial class ShiftPlanViewer : Window
         InitializeComponent();
         _appService = appService;
         _model = shiftPlan;
-        // Rendered once here. The image tab and both exports reuse this same image, so saving
+        // Rendered once here. The image tab and the Emblem export reuse this same image, so saving
         // writes what is shown.
         _image = ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Emblem.ttf");
 
@@ -43,6 +43,6 @@ public partial class ShiftPlanViewer : Window
     {
         int id = _appService.ShiftPlanService.GetNextID();
         ShiftPlanIO.ExportShiftPlan (_image, id, "Emblem.ttf");
-        ShiftPlanIO.ExportShiftPlan (_image, id, "Roboto.ttf");
+        ShiftPlanIO.ExportShiftPlan (ShiftPlanIO.GenerateShiftPlanPng (_model, "Roboto.ttf"), id, "Roboto.ttf");
     }
 }
