@@ -21,12 +21,7 @@ public static class SaveDataToFile
     
     public static void SavePersons(List<Person> persons)
     {
-        // An empty list writes nothing, so the previous file stays and is loaded on the next
-        // start.
-        if (persons.Count == 0)
-        {
-            return;
-        }
+        // An empty list is written too, so deleted persons do not come back on the next start.
         CheckFileSystem();
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<Person>));
@@ -38,10 +33,6 @@ public static class SaveDataToFile
     
     public static void SaveShifts(List<Shift> shifts)
     {
-        if (shifts.Count == 0)
-        {
-            return;
-        }
         CheckFileSystem();
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<Shift>));
@@ -83,8 +74,7 @@ public static class SaveDataToFile
         
         foreach (var person in persons)
         {
-            // Persons without shifts are left out. If none remain, the previous Conections.xml is
-            // kept.
+            // Persons without shifts are left out. If none remain, an empty list is written.
             if (person.Shifts.Count == 0)
             {
                 continue;
@@ -97,11 +87,6 @@ public static class SaveDataToFile
                 connection.Shifts.Add(shift.ToString());
             }
             connections.Add(connection);
-        }
-        
-        if (connections.Count == 0)
-        {
-            return;
         }
         
         XmlSerializer serializer = new XmlSerializer(typeof(List<PersonShiftConnection>));

@@ -37,5 +37,18 @@ public class StartTests
         Assert.Same(loaded, Assert.Single(loadedShift.Persons));
         Assert.Contains(loaded, service.PersonService.GetRandomTimeSheetList());
         Assert.Same(loaded, window.FindControl<ListBox>("ListViewPersons")!.Items[0]);
+
+        service.PersonService.RemoveShiftFromPerson(loaded, loadedShift);
+        window.Close();
+        window = TestApp.Start(fresh: false);
+        service = TestApp.App.AppService;
+        Assert.Empty(Assert.Single(service.PersonService.GetPersonList()).Shifts);
+
+        service.PersonService.DeletePerson(service.PersonService.GetPersonList()[0]);
+        service.ShiftService.RemoveShift(service.ShiftService.GetShiftList()[0]);
+        window.Close();
+        TestApp.Start(fresh: false);
+        Assert.Empty(TestApp.App.AppService.PersonService.GetPersonList());
+        Assert.Empty(TestApp.App.AppService.ShiftService.GetShiftList());
     }
 }
