@@ -124,11 +124,12 @@ namespace SelleRix.Service
         }
 
         /// <summary>
-        /// _days keeps the first-appearance order of the shift list, which decides the nesting
-        /// level each day gets.
+        /// _days starts with the five weekdays in order, which decides the nesting level and the
+        /// position each day gets; any other day of the shift list follows them.
         /// </summary>
         private void InitDaysList()
         {
+            _days.AddRange(["Monday", "Tuesday", "Wednesday", "Thursday", "Friday"]);
             foreach (var shift in _appService.ShiftService.GetShiftList())
             {
                 if (!_days.Contains(shift.Day))
@@ -152,8 +153,7 @@ namespace SelleRix.Service
             // it, so a cancelled run ends quietly and keeps the plans already added.
             try
             {
-                // The five nested loops take the first five entries of _days in turn, so the
-                // lambda names are positions, not weekdays. _days needs at least five entries, and
+                // The five nested loops take the five weekdays at the start of _days in turn, so
                 // any later day is never planned. Every mix of one tuple per day is checked, e.g.
                 // 10 tuples per day give 100,000 checks.
                 Parallel.ForEach(plannedShiftsByDayAndTime[_days[0]], parallelOptions, monday =>
@@ -304,7 +304,8 @@ namespace SelleRix.Service
         }
         /// <summary>
         /// Every day in _days gets a list up front, so the lookups in CalculateShiftPlans always
-        /// find the key. An empty list there yields no plans at all.
+        /// find the key. A day without any shift gets one empty tuple; an empty list yields no
+        /// plans at all.
         /// </summary>
         private Dictionary<string, List<(Shift, Shift, Shift)>> GenerateDayShifts(Dictionary<string, List<Shift>> plannedShiftsByDay)
         {
@@ -312,6 +313,8 @@ namespace SelleRix.Service
             foreach (var day in _days)
             {
                 shiftsByDayAndTime.Add(day, new List<(Shift, Shift, Shift)>());
+                if (!_appService.ShiftService.GetShiftList().Any(shift => shift.Day == day))
+                    shiftsByDayAndTime[day].Add((null, null, null));
             }
 
             foreach (var day in plannedShiftsByDay.Keys)

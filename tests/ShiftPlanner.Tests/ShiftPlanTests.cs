@@ -106,6 +106,24 @@ public class ShiftPlanTests
         Assert.True(Plans(window).Count <= 55);
     }
 
+    [AvaloniaFact]
+    public void Calculation_plans_a_week_with_shifts_on_fewer_days_in_weekday_order()
+    {
+        var window = TestApp.Start();
+        var service = TestApp.App.AppService;
+        var anna = service.PersonService.AddNewPerson("Anna", "X", "8", "Random");
+        foreach (var day in new[] { "Tuesday", "Monday" })
+            service.ShiftService.AddPersonsToShift(
+                service.ShiftService.AddShift(day, DateTime.Today.AddHours(9), DateTime.Today.AddHours(13), 1, 1, 1), [anna]);
+        window.Find<TabControl>("TabControlRoot").SelectedIndex = 2;
+
+        Calculate(window);
+
+        var plan = Assert.Single(Plans(window));
+        Assert.Equal(5, plan.Shifts.Count);
+        Assert.Equal(["Monday", "Tuesday"], plan.Shifts.Take(2).Select(day => day.Item1.Day));
+    }
+
     [AvaloniaTheory]
     [InlineData("MinHoursInRow", "Anna", "10", -1, -1, "", 55)]
     [InlineData("IfShiftThenShift", "Anna", "", 0, 1, "", 20)]
