@@ -53,6 +53,16 @@ public class ShiftPlanTests
         }
     }
 
+    private static void Pump(TimeSpan time)
+    {
+        var end = DateTime.Now + time;
+        while (DateTime.Now < end)
+        {
+            Dispatcher.UIThread.RunJobs();
+            Thread.Sleep(10);
+        }
+    }
+
     private static List<ShiftPlan> Plans(Window window)
     {
         Dispatcher.UIThread.RunJobs();
@@ -104,6 +114,31 @@ public class ShiftPlanTests
         WaitForCalculation(window);
         Assert.Equal("Start calculation", window.Find<Button>("ButtonStartCalculation").Content);
         Assert.True(Plans(window).Count <= 55);
+    }
+
+    [AvaloniaFact]
+    public void Stopping_and_starting_again_keeps_the_new_run_going_until_it_is_stopped()
+    {
+        var window = TestApp.Start();
+        var service = TestApp.App.AppService;
+        var persons = new[] { "Anna", "Ben", "Cara" }
+            .Select(name => service.PersonService.AddNewPerson(name, "X", "1", "Random")).ToList();
+        foreach (var day in new[] { "Monday", "Tuesday", "Wednesday", "Thursday", "Friday" })
+            for (var number = 1; number <= 2; number++)
+                service.ShiftService.AddPersonsToShift(
+                    service.ShiftService.AddShift(day, DateTime.Today.AddHours(9), DateTime.Today.AddHours(13), number, 2, 1), persons);
+        window.Find<TabControl>("TabControlRoot").SelectedIndex = 2;
+
+        window.Click("ButtonStartCalculation");
+        Pump(TimeSpan.FromSeconds(0.5));
+        window.Click("ButtonStartCalculation");
+        window.Click("ButtonStartCalculation");
+        Pump(TimeSpan.FromSeconds(1));
+
+        Assert.Equal("Stop calculation", window.Find<Button>("ButtonStartCalculation").Content);
+        window.Click("ButtonStartCalculation");
+        WaitForCalculation(window);
+        Assert.Equal("Start calculation", window.Find<Button>("ButtonStartCalculation").Content);
     }
 
     [AvaloniaFact]

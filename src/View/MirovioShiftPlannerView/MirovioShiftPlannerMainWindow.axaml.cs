@@ -219,8 +219,8 @@ public partial class MirovioShiftPlannerMainWindow : Window
         _filters.Clear();
         _appService.ShiftPlanService.RestartShiftPlanList();
         // A cancelled token source cannot be reset, so each run gets a fresh one. The completion
-        // handler disposes it once the task has ended.
-        _cts = new CancellationTokenSource();
+        // handler disposes its own run's source once the task has ended.
+        var cts = _cts = new CancellationTokenSource();
         _calcRunning = true; 
         ViewModeCalcRunning();
         _cancelCalculation = _cts.Token;
@@ -237,14 +237,15 @@ public partial class MirovioShiftPlannerMainWindow : Window
 
         // The continuation is registered from the UI thread, so it resumes on Avalonia's
         // synchronization context and may touch controls. It runs on both normal completion and
-        // cancellation.
+        // cancellation, and leaves the state alone once a newer run has started.
         task.GetAwaiter().OnCompleted(() =>
         {
+            cts.Dispose();
+            if (cts != _cts) return;
             _calcRunning = false;
             ViewModeCalcRunning();
             ProgressbarCalculaion.IsIndeterminate = false;
             ButtonStartCalculation.Content = "Start calculation";
-            _cts.Dispose();
         });
 
     }
