@@ -76,21 +76,24 @@ namespace SelleRix.Service
         {
             if (person.TimeSheetSource == Constants.TimeSheetSourceRandom)
             {
-                _randomTimeSheets.Add(person);
+                if (!_randomTimeSheets.Contains(person))
+                    _randomTimeSheets.Add(person);
                 _googleTimeSheets.Remove(person);
                 _randomGoogleTimeSheets.Remove(person);
             }
             else if (person.TimeSheetSource == Constants.TimeSheetSourceGoogle)
             {
                 _randomTimeSheets.Remove(person);
-                _googleTimeSheets.Add(person);
+                if (!_googleTimeSheets.Contains(person))
+                    _googleTimeSheets.Add(person);
                 _randomGoogleTimeSheets.Remove(person);
             }
             else if(person.TimeSheetSource == Constants.TimeSheetSourceRandomGoogle)
             {
                 _randomTimeSheets.Remove(person);
                 _googleTimeSheets.Remove(person);
-                _randomGoogleTimeSheets.Add(person);
+                if (!_randomGoogleTimeSheets.Contains(person))
+                    _randomGoogleTimeSheets.Add(person);
             }
         }
             
@@ -100,6 +103,9 @@ namespace SelleRix.Service
             // Detached from its shifts first so no shift keeps pointing to a deleted person.
             _appService.ShiftService.RemovePerson(person);
             _persons.Remove(person);
+            _randomTimeSheets.Remove(person);
+            _googleTimeSheets.Remove(person);
+            _randomGoogleTimeSheets.Remove(person);
         }
 
         public void SetShiftsForPerson(Person person, IEnumerable<Shift> shifts)

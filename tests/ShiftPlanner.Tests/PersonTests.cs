@@ -69,6 +69,13 @@ public class PersonTests
         Assert.Equal([person], service.GetRandomGoogleTimeSheetList());
         Assert.Empty(service.GetRandomTimeSheetList());
         Assert.Equal(new[] { "Anne", "12", "RandomGoogle", "" }, window.Find<ListBox>("ListViewPersons").RowTexts(0));
+
+        window.Click("ButtonEditPerson");
+        editor = window.Dialog<PersonEditor>();
+        editor.Find<TextBox>("TextBoxName").Text = "Anna";
+        editor.Find<ComboBox>("ComboBoxTimeSheetSource").SelectedIndex = 2;
+        editor.Click("ButtonEditPerson");
+        Assert.Equal([person], service.GetRandomGoogleTimeSheetList());
     }
 
     [AvaloniaFact]
@@ -90,6 +97,7 @@ public class PersonTests
         window.Click("ButtonDeletePerson");
         window.Dialog<AreYouSure>().Click("ButtonAccept");
         Assert.Empty(service.PersonService.GetPersonList());
+        Assert.Empty(service.PersonService.GetRandomTimeSheetList());
         Assert.Empty(shift.Persons);
         Assert.Equal("", window.Find<ListBox>("ListViewShifts").RowTexts(0)[6]);
     }
