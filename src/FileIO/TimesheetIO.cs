@@ -8,8 +8,8 @@ namespace SelleRix.FileIO;
 public static class TimesheetIO
 {
     /// <summary>
-    /// Returns 0 when ready, otherwise the CheckFileLock code of the first file that fails. Only
-    /// files directly in Timesheets/ are probed.
+    /// Returns 0 when ready, otherwise the CheckFileLock code of the first file that fails. Files
+    /// in Timesheets/ and in its person folders are probed.
     /// </summary>
     private static int CheckFileSystem(List<Person> persons)
     {
@@ -36,7 +36,7 @@ public static class TimesheetIO
             }
         }
 
-        foreach (var filePath in Directory.GetFiles("Data/Output/Timesheets/"))
+        foreach (var filePath in Directory.GetFiles("Data/Output/Timesheets/", "*", SearchOption.AllDirectories))
         {
             int result = CheckFileLock(filePath);
             if (result != 0)

@@ -186,5 +186,13 @@ public class TimesheetTests(StandInFixture standIn) : IClassFixture<StandInFixtu
         Assert.Equal("There was an error exporting the timesheets.",
             window.Dialog<GeneralError>().Find<TextBlock>("TextBlockErrorText").Text);
         Assert.Empty(Workbooks("Rudi"));
+
+        locked.Dispose();
+        Generate(window);
+        using var lockedSheet = new FileStream("Data/Output/Timesheets/Rudi/01 - Januar.xlsx", FileMode.Open, FileAccess.ReadWrite, FileShare.None);
+        Generate(window);
+        Assert.Equal(2, window.OwnedWindows.OfType<GeneralError>().Count());
+        Assert.Equal("There was an error exporting the timesheets.",
+            window.Dialog<GeneralError>().Find<TextBlock>("TextBlockErrorText").Text);
     }
 }
