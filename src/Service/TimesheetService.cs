@@ -216,7 +216,7 @@ public class TimesheetService(AppService appService)
 
                     dayToCheck++;
 
-                    if (dayToCheck > endOfMonth)
+                    if (dayToCheck > endOfMonth && sumOfAllHours != maximumHours)
                         throw new Exception("Too many hours!");
 
                     indexOfPattern = (indexOfPattern + 1) % pattern.Count;
@@ -420,7 +420,7 @@ public class TimesheetService(AppService appService)
 
                 dayToCheck++;
 
-                if (dayToCheck > endOfMonth)
+                if (dayToCheck > endOfMonth && hours != maximumHours)
                     throw new Exception("Too many hours for Person " + person.FirstName + "!");
 
                 indexOfPattern = (indexOfPattern + 1) % pattern.Count;

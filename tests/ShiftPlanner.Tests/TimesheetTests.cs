@@ -90,13 +90,16 @@ public class TimesheetTests(StandInFixture standIn) : IClassFixture<StandInFixtu
     private static double Hours(IEnumerable<(string Start, string End, string Break)> entries) =>
         entries.Sum(entry => (TimeSpan.Parse(entry.End) - TimeSpan.Parse(entry.Start)).TotalHours - (entry.Break == "" ? 0 : 1));
 
+    private async Task<List<DateTime>> Holidays() =>
+        (await new HttpClient().GetFromJsonAsync<JsonObject>($"{standIn.Address}/api/?jahr={Year}&nur_land=HE"))!
+            .Select(holiday => DateTime.Parse((string)holiday.Value!["datum"]!)).ToList();
+
     [AvaloniaFact]
     public async Task Random_persons_get_four_times_their_weekly_hours_on_working_days_each_month()
     {
         var window = Start(googleKeys: false);
         TestApp.App.AppService.PersonService.AddNewPerson("Rudi", "Rand", "5", "Random");
-        var holidays = (await new HttpClient().GetFromJsonAsync<JsonObject>($"{standIn.Address}/api/?jahr={Year}&nur_land=HE"))!
-            .Select(holiday => DateTime.Parse((string)holiday.Value!["datum"]!)).ToList();
+        var holidays = await Holidays();
         Assert.Contains(new DateTime(Year, 12, 25), holidays);
 
         Generate(window);
@@ -139,14 +142,23 @@ public class TimesheetTests(StandInFixture standIn) : IClassFixture<StandInFixtu
     }
 
     [AvaloniaFact]
-    public void RandomGoogle_persons_get_their_events_trimmed_or_topped_up_to_four_times_their_weekly_hours()
+    public async Task RandomGoogle_persons_get_their_events_trimmed_or_topped_up_to_four_times_their_weekly_hours()
     {
-        var window = Start(googleKeys: true,
-            (CalendarA, "Rita", new DateTime(Year, 1, 5, 9, 0, 0), 8),
-            (CalendarA, "Rita", new DateTime(Year, 1, 6, 9, 0, 0), 8),
-            (CalendarA, "Rita", new DateTime(Year, 1, 7, 9, 0, 0), 8),
-            (CalendarA, "Rita", new DateTime(Year, 2, 3, 9, 0, 0), 8));
+        // Rosa has an hour on every working day of a month but its last, which is a working day;
+        // the top-up for her weekly hours fills exactly that last day.
+        var holidays = await Holidays();
+        bool Working(DateTime date) => date.DayOfWeek is not (DayOfWeek.Saturday or DayOfWeek.Sunday) && !holidays.Contains(date);
+        var lastDay = Enumerable.Range(1, 12).Select(month => new DateTime(Year, month, DateTime.DaysInMonth(Year, month))).Last(Working);
+        var daysBefore = Enumerable.Range(1, lastDay.Day - 1).Select(day => new DateTime(Year, lastDay.Month, day)).Where(Working).ToList();
+        var window = Start(googleKeys: true, daysBefore
+            .Select((day, index) => (CalendarB, "Rosa", day.AddHours(9), index == 0 && daysBefore.Count % 4 == 1 ? 2 : 1))
+            .Concat([
+                (CalendarA, "Rita", new DateTime(Year, 1, 5, 9, 0, 0), 8),
+                (CalendarA, "Rita", new DateTime(Year, 1, 6, 9, 0, 0), 8),
+                (CalendarA, "Rita", new DateTime(Year, 1, 7, 9, 0, 0), 8),
+                (CalendarA, "Rita", new DateTime(Year, 2, 3, 9, 0, 0), 8)]).ToArray());
         TestApp.App.AppService.PersonService.AddNewPerson("Rita", "Mix", "5", "RandomGoogle");
+        TestApp.App.AppService.PersonService.AddNewPerson("Rosa", "Mix", (daysBefore.Count / 4 + 1).ToString(), "RandomGoogle");
 
         Generate(window);
 
@@ -158,6 +170,9 @@ public class TimesheetTests(StandInFixture standIn) : IClassFixture<StandInFixtu
         Assert.Equal(("9:00", "17:00", "1:00"), january[6]);
         Assert.DoesNotContain(7, january.Keys);
         Assert.Equal(("9:00", "17:00", "1:00"), Entries("Rita", 2)[3]);
+        var rosa = Entries("Rosa", lastDay.Month);
+        Assert.Equal(4 * (daysBefore.Count / 4 + 1), Hours(rosa.Values));
+        Assert.Contains(lastDay.Day, rosa.Keys);
     }
 
     [AvaloniaFact]
