@@ -234,12 +234,12 @@ namespace SelleRix.Service
         /// </summary>
         private bool CheckShift(List<(Shift, Shift, Shift)> shiftPlan)
         {
-            // Totals are keyed by FirstName, so people sharing a first name share one total.
+            // Totals are keyed by person, so people sharing a first name keep their own totals.
             // Anyone in a shift but missing from GetPersonList makes the lookup throw.
-            var personHours = new Dictionary<string, int>();
+            var personHours = new Dictionary<Person, int>();
             foreach (var person in _appService.PersonService.GetPersonList())
             {
-                personHours[person.FirstName] = 0;
+                personHours[person] = 0;
             }
             foreach (var plannedShift in shiftPlan)
             {
@@ -248,8 +248,8 @@ namespace SelleRix.Service
                 {
                     foreach (var person in plannedShift.Item1.Persons)
                     {
-                        personHours[person.FirstName] += plannedShift.Item1.Duration;
-                        if (person.Hours < personHours[person.FirstName])
+                        personHours[person] += plannedShift.Item1.Duration;
+                        if (person.Hours < personHours[person])
                         {
                             return false;
                         }
@@ -259,8 +259,8 @@ namespace SelleRix.Service
                 {
                     foreach (var person in plannedShift.Item2.Persons)
                     {
-                        personHours[person.FirstName] += plannedShift.Item2.Duration;
-                        if (person.Hours < personHours[person.FirstName])
+                        personHours[person] += plannedShift.Item2.Duration;
+                        if (person.Hours < personHours[person])
                         {
                             return false;
                         }
@@ -270,8 +270,8 @@ namespace SelleRix.Service
                 {
                     foreach (var person in plannedShift.Item3.Persons)
                     {
-                        personHours[person.FirstName] += plannedShift.Item3.Duration;
-                        if (person.Hours < personHours[person.FirstName])
+                        personHours[person] += plannedShift.Item3.Duration;
+                        if (person.Hours < personHours[person])
                         {
                             return false;
                         }
@@ -281,7 +281,7 @@ namespace SelleRix.Service
 
             foreach (var person in _appService.PersonService.GetPersonList())
             {
-                if (person.Hours > personHours[person.FirstName])
+                if (person.Hours > personHours[person])
                 {
                     return false;
                 }
