@@ -106,7 +106,7 @@ public static class GoogleApiLoader
         }
 
         // An empty token file counts as no token.
-        if (!token.Equals(string.Empty))
+        if (!string.IsNullOrEmpty(token))
         {
             return token;
         }
