@@ -164,6 +164,8 @@ public partial class MirovioShiftPlannerMainWindow : Window
         catch (Exception exception)
         {
             Console.WriteLine(exception);
+            ProgressbarCalculaion.IsIndeterminate = false;
+            ViewService.ShowGeneralError(this).ErrorText = "There was an error creating the timesheets.";
         }
         
     }
@@ -338,7 +340,10 @@ public partial class MirovioShiftPlannerMainWindow : Window
                 // A filter removed here must have been added through the Add branch first, or the
                 // dictionary lookup throws.
                 foreach (Filter filter in e.OldItems)
+                {
                     StackPanelFilterList.Children.Remove(_filters[filter]);
+                    _filters.Remove(filter);
+                }
                 break;
         }
     }
