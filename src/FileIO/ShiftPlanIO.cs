@@ -34,14 +34,15 @@ public static class ShiftPlanIO
         using var bitmap = new SKBitmap(1000, 850);
 
         using var canvas = new SKCanvas(bitmap);
-        var titleFont = new SKFont(SKTypeface.FromFile("Resources/font/"+font)){Size=24};
-        var borderPaint = new SKPaint { Color = SKColors.LightGray, Style = SKPaintStyle.Stroke, StrokeWidth = 5 };
-        var paintGray = new SKPaint { Color = SKColors.Gray };
-        var paintBlack = new SKPaint { Color = SKColors.Black };
+        using var typeface = SKTypeface.FromFile("Resources/font/" + font);
+        using var titleFont = new SKFont(typeface){Size=24};
+        using var borderPaint = new SKPaint { Color = SKColors.LightGray, Style = SKPaintStyle.Stroke, StrokeWidth = 5 };
+        using var paintGray = new SKPaint { Color = SKColors.Gray };
+        using var paintBlack = new SKPaint { Color = SKColors.Black };
 
         canvas.Clear(SKColors.White);
         
-        using (var titlePaint = new SKFont(SKTypeface.FromFile("Resources/font/" + font)))
+        using (var titlePaint = new SKFont(typeface))
         {
             titlePaint.Size = 40; 
         
@@ -133,7 +134,7 @@ public static class ShiftPlanIO
 
     public static IImage ConvertToIImage(SKImage image)
     {
-        var skBitmap = SKBitmap.FromImage(image);
+        using var skBitmap = SKBitmap.FromImage(image);
 
         var stream = new MemoryStream();
         skBitmap.Encode(stream, SKEncodedImageFormat.Png, 100);

@@ -19,8 +19,9 @@ public partial class ShiftPlanViewer : Window
         _appService = appService;
         _model = shiftPlan;
         // Rendered once here. The image tab and the Emblem export reuse this same image, so saving
-        // writes what is shown.
+        // writes what is shown. Closing the window releases it.
         _image = ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Emblem.ttf");
+        Closed += (_, _) => _image.Dispose();
 
         InitListView();
         InitImageView();
