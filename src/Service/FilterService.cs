@@ -107,15 +107,15 @@ namespace SelleRix.Service
 
         /// <summary>
         /// True when, on any day, the person works the first slot but not the second; a day with
-        /// either slot empty is skipped.
+        /// either slot empty, or a slot not picked, is skipped.
         /// </summary>
         private static bool CheckIfShiftThenShift(Person person, ShiftPlan shiftPlan, int inputShift1, int inputShift2)
         {
             foreach ((Shift, Shift, Shift) shifts in shiftPlan.Shifts)
             {
                 List<object> shiftsList = new() { shifts.Item1, shifts.Item2, shifts.Item3 };
-                if (shiftsList[inputShift1] is Shift shift1)
-                    if (shiftsList[inputShift2] is Shift shift2)
+                if (shiftsList.ElementAtOrDefault(inputShift1) is Shift shift1)
+                    if (shiftsList.ElementAtOrDefault(inputShift2) is Shift shift2)
                         if (shift1.Persons.Contains(person) && !shift2.Persons.Contains(person))
                             return true;
             }

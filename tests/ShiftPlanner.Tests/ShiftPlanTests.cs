@@ -162,6 +162,7 @@ public class ShiftPlanTests
     [AvaloniaTheory]
     [InlineData("MinHoursInRow", "Anna", "10", -1, -1, "", 55)]
     [InlineData("IfShiftThenShift", "Anna", "", 0, 1, "", 20)]
+    [InlineData("IfShiftThenShift", "Anna", "", -1, -1, "", 0)]
     [InlineData("MaxDays", "Anna,Ben", "", -1, -1, "1", 55)]
     [InlineData("FilterPersonWithPersons", "Anna", "", -1, -1, "", 5)]
     [InlineData("FilterPersonWithoutPersons", "Anna", "", -1, -1, "", 50)]
