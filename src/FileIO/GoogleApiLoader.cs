@@ -1,3 +1,5 @@
+using SelleRix.Util;
+
 namespace SelleRix.FileIO;
 
 public static class GoogleApiLoader
@@ -8,15 +10,15 @@ public static class GoogleApiLoader
     /// </summary>
     public static bool CheckFileSystem_ReadFile()
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
         
-        if (!File.Exists("Data/googleapi.txt"))
+        if (!File.Exists(Constants.DataPath + Constants.GoogleApiFilePath))
         {
-            File.Create("Data/googleapi.txt").Close();
-            File.WriteAllLines("Data/googleapi.txt",File.ReadAllLines("Resources/templates/googleapi.txt"));
+            File.Create(Constants.DataPath + Constants.GoogleApiFilePath).Close();
+            File.WriteAllLines(Constants.DataPath + Constants.GoogleApiFilePath,File.ReadAllLines(Constants.GoogleApiFileResource));
             return false;
         }
 
@@ -28,14 +30,14 @@ public static class GoogleApiLoader
     /// </summary>
     public static bool CheckFileSystem_ReadToken()
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
         
-        if (!File.Exists("Data/googleapitoken.txt"))
+        if (!File.Exists(Constants.DataPath + Constants.GoogleApiTokenPath))
         {
-            File.Create("Data/googleapitoken.txt").Close();
+            File.Create(Constants.DataPath + Constants.GoogleApiTokenPath).Close();
             return false;
         }
 
@@ -52,7 +54,7 @@ public static class GoogleApiLoader
         Dictionary<string,string> dictionary = new Dictionary<string,string>(); 
         try
         {
-            string[] lines = File.ReadAllLines("Data/googleapi.txt");
+            string[] lines = File.ReadAllLines(Constants.DataPath + Constants.GoogleApiFilePath);
             foreach (string zeile in lines)
             {
                 // Splits at the first '=' only, so values may contain '='. Lines without '=' or
@@ -79,13 +81,13 @@ public static class GoogleApiLoader
     public static void WriteToken(string token)
     {
         // The token file is replaced as a whole.
-        if (File.Exists("Data/googleapitoken.txt"))
+        if (File.Exists(Constants.DataPath + Constants.GoogleApiTokenPath))
         {
-            File.Delete("Data/googleapitoken.txt");
+            File.Delete(Constants.DataPath + Constants.GoogleApiTokenPath);
         }
         
-        File.Create("Data/googleapitoken.txt").Close();
-        File.WriteAllText("Data/googleapitoken.txt",token);
+        File.Create(Constants.DataPath + Constants.GoogleApiTokenPath).Close();
+        File.WriteAllText(Constants.DataPath + Constants.GoogleApiTokenPath,token);
     }
     
     public static string? ReadToken()
@@ -98,7 +100,7 @@ public static class GoogleApiLoader
         string? token = null;
         try
         {
-            token = File.ReadAllText("Data/googleapitoken.txt");
+            token = File.ReadAllText(Constants.DataPath + Constants.GoogleApiTokenPath);
         }
         catch (Exception ex)
         {

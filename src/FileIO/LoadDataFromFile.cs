@@ -12,9 +12,9 @@ public static class LoadDataFromFile
     /// </summary>
     private static void CheckFileSystem()
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
     }
     
@@ -22,13 +22,13 @@ public static class LoadDataFromFile
     {
         CheckFileSystem();
 
-        if (!File.Exists("Data/SavedVariables/Persons.xml"))
+        if (!File.Exists(Constants.PersonsPath))
         {
             return new List<Person>();
         }
 
         XmlSerializer deserializer = new XmlSerializer(typeof(List<Person>));
-        using (TextReader reader = new StreamReader("Data/SavedVariables/Persons.xml"))
+        using (TextReader reader = new StreamReader(Constants.PersonsPath))
         {
             return (List<Person>)deserializer.Deserialize(reader);
         }
@@ -38,13 +38,13 @@ public static class LoadDataFromFile
     {
         CheckFileSystem();
 
-        if (!File.Exists("Data/SavedVariables/Shifts.xml"))
+        if (!File.Exists(Constants.ShiftsPath))
         {
             return new List<Shift>();
         }
         
         XmlSerializer deserializer = new XmlSerializer(typeof(List<Shift>));
-        using (TextReader reader = new StreamReader("Data/SavedVariables/Shifts.xml"))
+        using (TextReader reader = new StreamReader(Constants.ShiftsPath))
         {
             return (List<Shift>)deserializer.Deserialize(reader);
         }
@@ -57,14 +57,14 @@ public static class LoadDataFromFile
     public static void LoadPersonShiftConnections(List<Person> persons, List<Shift> shifts, AppService appService)
     {
         CheckFileSystem();
-        if (!File.Exists("Data/SavedVariables/Conections.xml"))
+        if (!File.Exists(Constants.ConnectionsPath))
         {
             return;
         }
         
         List<PersonShiftConnection> connections;
         XmlSerializer deserializer = new XmlSerializer(typeof(List<PersonShiftConnection>));
-        using (TextReader reader = new StreamReader("Data/SavedVariables/Conections.xml"))
+        using (TextReader reader = new StreamReader(Constants.ConnectionsPath))
         {
             connections = (List<PersonShiftConnection>)deserializer.Deserialize(reader);
         }

@@ -9,13 +9,13 @@ public static class SaveDataToFile
 {
     private static void CheckFileSystem()
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
-        if (!Directory.Exists("Data/SavedVariables"))
+        if (!Directory.Exists(Constants.SavedVariablesPath))
         {
-            Directory.CreateDirectory("Data/SavedVariables");
+            Directory.CreateDirectory(Constants.SavedVariablesPath);
         }
     }
     
@@ -25,7 +25,7 @@ public static class SaveDataToFile
         CheckFileSystem();
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<Person>));
-        using (TextWriter writer = new StreamWriter("Data/SavedVariables/Persons.xml"))
+        using (TextWriter writer = new StreamWriter(Constants.PersonsPath))
         {
             serializer.Serialize(writer, persons);
         }
@@ -36,7 +36,7 @@ public static class SaveDataToFile
         CheckFileSystem();
 
         XmlSerializer serializer = new XmlSerializer(typeof(List<Shift>));
-        using (TextWriter writer = new StreamWriter("Data/SavedVariables/Shifts.xml"))
+        using (TextWriter writer = new StreamWriter(Constants.ShiftsPath))
         {
             serializer.Serialize(writer, shifts);
         }
@@ -90,7 +90,7 @@ public static class SaveDataToFile
         }
         
         XmlSerializer serializer = new XmlSerializer(typeof(List<PersonShiftConnection>));
-        using (TextWriter writer = new StreamWriter("Data/SavedVariables/Conections.xml"))
+        using (TextWriter writer = new StreamWriter(Constants.ConnectionsPath))
         {
             serializer.Serialize(writer, connections);
         }

@@ -1,6 +1,7 @@
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using SelleRix.Model;
+using SelleRix.Util;
 using SkiaSharp;
 using Bitmap = Avalonia.Media.Imaging.Bitmap;
 
@@ -11,17 +12,17 @@ public static class ShiftPlanIO
 {
     private static void CheckFileSystem()
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
-        if (!Directory.Exists("Data/Output"))
+        if (!Directory.Exists(Constants.ExportPath))
         {
-            Directory.CreateDirectory("Data/Output");
+            Directory.CreateDirectory(Constants.ExportPath);
         }
-        if (!Directory.Exists("Data/Output/ShiftPlans/"))
+        if (!Directory.Exists(Constants.ShiftPlanPath))
         {
-            Directory.CreateDirectory("Data/Output/ShiftPlans/");
+            Directory.CreateDirectory(Constants.ShiftPlanPath);
         }
     }
     /// <summary>
@@ -34,7 +35,7 @@ public static class ShiftPlanIO
         using var bitmap = new SKBitmap(1000, 850);
 
         using var canvas = new SKCanvas(bitmap);
-        using var typeface = SKTypeface.FromFile("Resources/font/" + font);
+        using var typeface = SKTypeface.FromFile(Constants.FontPath + font);
         using var titleFont = new SKFont(typeface){Size=24};
         using var borderPaint = new SKPaint { Color = SKColors.LightGray, Style = SKPaintStyle.Stroke, StrokeWidth = 5 };
         using var paintGray = new SKPaint { Color = SKColors.Gray };
@@ -122,13 +123,13 @@ public static class ShiftPlanIO
         CheckFileSystem();
         using var data = image.Encode(SKEncodedImageFormat.Png, 100);
         
-        if (!Directory.Exists("Data/Output/ShiftPlans//" + font + "/"))
+        if (!Directory.Exists(Constants.ShiftPlanPath + "/" + font + "/"))
         {
-            Directory.CreateDirectory("Data/Output/ShiftPlans//" + font + "/");
+            Directory.CreateDirectory(Constants.ShiftPlanPath + "/" + font + "/");
         }
         
         // File.Create overwrites an earlier export with the same font and id.
-        using var stream = File.Create("Data/Output/ShiftPlans//" + font + "/" + $"ShiftPlan_{id}.png");
+        using var stream = File.Create(Constants.ShiftPlanPath + "/" + font + "/" + $"ShiftPlan_{id}.png");
         data.SaveTo(stream);
     }
 

@@ -13,30 +13,30 @@ public static class TimesheetIO
     /// </summary>
     private static int CheckFileSystem(List<Person> persons)
     {
-        if (!Directory.Exists("Data"))
+        if (!Directory.Exists(Constants.DataPath))
         {
-            Directory.CreateDirectory("Data");
+            Directory.CreateDirectory(Constants.DataPath);
         }
 
-        if (!Directory.Exists("Data/Output"))
+        if (!Directory.Exists(Constants.ExportPath))
         {
-            Directory.CreateDirectory("Data/Output");
+            Directory.CreateDirectory(Constants.ExportPath);
         }
 
-        if (!Directory.Exists("Data/Output/Timesheets/"))
+        if (!Directory.Exists(Constants.TimesheetPath))
         {
-            Directory.CreateDirectory("Data/Output/Timesheets/");
+            Directory.CreateDirectory(Constants.TimesheetPath);
         }
 
         foreach (var person in persons)
         {
-            if (!Directory.Exists("Data/Output/Timesheets/" + person.FirstName))
+            if (!Directory.Exists(Constants.TimesheetPath + person.FirstName))
             {
-                Directory.CreateDirectory("Data/Output/Timesheets/" + person.FirstName);
+                Directory.CreateDirectory(Constants.TimesheetPath + person.FirstName);
             }
         }
 
-        foreach (var filePath in Directory.GetFiles("Data/Output/Timesheets/", "*", SearchOption.AllDirectories))
+        foreach (var filePath in Directory.GetFiles(Constants.TimesheetPath, "*", SearchOption.AllDirectories))
         {
             int result = CheckFileLock(filePath);
             if (result != 0)
@@ -77,12 +77,12 @@ public static class TimesheetIO
             return errorCode;
         }
 
-        var fileInfo = new FileInfo("Resources/templates/timesheet.xlsx");
+        var fileInfo = new FileInfo(Constants.TimesheetResource);
         string year = DateTime.Today.Year.ToString();
 
         foreach (var person in persons)
         {
-            string dirPath = "Data/Output/Timesheets/" + person.FirstName;
+            string dirPath = Constants.TimesheetPath + person.FirstName;
 
             foreach (var timesheet in person.Timesheets)
             {

@@ -31,16 +31,16 @@ public class TimesheetService(AppService appService)
     {
         var googleApis = GoogleApiLoader.ReadFile();
 
-        if (!googleApis.ContainsKey("GoogleClientId") || !googleApis.ContainsKey("GoogleClientSecret")) return;
-        if (googleApis["GoogleClientId"].Equals(string.Empty) || googleApis["GoogleClientSecret"].Equals(string.Empty)) return;
+        if (!googleApis.ContainsKey(Constants.GoogleClientId) || !googleApis.ContainsKey(Constants.GoogleClientSecret)) return;
+        if (googleApis[Constants.GoogleClientId].Equals(string.Empty) || googleApis[Constants.GoogleClientSecret].Equals(string.Empty)) return;
 
 
         string[] scopes = [CalendarService.Scope.CalendarReadonly];
 
         var clientSecrets = new ClientSecrets
         {
-            ClientId = googleApis["GoogleClientId"],
-            ClientSecret = googleApis["GoogleClientSecret"]
+            ClientId = googleApis[Constants.GoogleClientId],
+            ClientSecret = googleApis[Constants.GoogleClientSecret]
         };
 
         var refreshToken = GoogleApiLoader.ReadToken();

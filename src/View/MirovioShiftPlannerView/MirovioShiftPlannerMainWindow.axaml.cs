@@ -12,6 +12,7 @@ using Avalonia.Threading;
 using SelleRix.FileIO;
 using SelleRix.Model;
 using SelleRix.Service;
+using SelleRix.Util;
 using SelleRix.View.MirovioControls;
 
 namespace SelleRix.View.MirovioShiftPlannerView;
@@ -198,8 +199,8 @@ public partial class MirovioShiftPlannerMainWindow : Window
             // One ID is shared by both font renderings so that the two images of a plan carry the
             // same number.
             var i = _appService.ShiftPlanService.GetNextID();
-            ShiftPlanIO.ExportShiftPlan(ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Emblem.ttf"), i, "Emblem.ttf");
-            ShiftPlanIO.ExportShiftPlan(ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Roboto.ttf"), i, "Roboto.ttf");
+            ShiftPlanIO.ExportShiftPlan(ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, Constants.FontEmblem), i, Constants.FontEmblem);
+            ShiftPlanIO.ExportShiftPlan(ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, Constants.FontRoboto), i, Constants.FontRoboto);
         }
     }
 

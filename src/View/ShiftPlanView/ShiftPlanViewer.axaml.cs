@@ -3,6 +3,7 @@ using Avalonia.Interactivity;
 using SelleRix.FileIO;
 using SelleRix.Model;
 using SelleRix.Service;
+using SelleRix.Util;
 using SkiaSharp;
 
 namespace SelleRix.View.ShiftPlanView;
@@ -20,7 +21,7 @@ public partial class ShiftPlanViewer : Window
         _model = shiftPlan;
         // Rendered once here. The image tab and the Emblem export reuse this same image, so saving
         // writes what is shown. Closing the window releases it.
-        _image = ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, "Emblem.ttf");
+        _image = ShiftPlanIO.GenerateShiftPlanPng(shiftPlan, Constants.FontEmblem);
         Closed += (_, _) => _image.Dispose();
 
         InitListView();
@@ -43,7 +44,7 @@ public partial class ShiftPlanViewer : Window
     private void ButtonSaveShiftPlan_Click (object sender, RoutedEventArgs e)
     {
         int id = _appService.ShiftPlanService.GetNextID();
-        ShiftPlanIO.ExportShiftPlan (_image, id, "Emblem.ttf");
-        ShiftPlanIO.ExportShiftPlan (ShiftPlanIO.GenerateShiftPlanPng (_model, "Roboto.ttf"), id, "Roboto.ttf");
+        ShiftPlanIO.ExportShiftPlan (_image, id, Constants.FontEmblem);
+        ShiftPlanIO.ExportShiftPlan (ShiftPlanIO.GenerateShiftPlanPng (_model, Constants.FontRoboto), id, Constants.FontRoboto);
     }
 }
