@@ -7,7 +7,7 @@ namespace SelleRix.Model;
 [Serializable]
 public class Person : INotifyPropertyChanged
 {
-    private string _firstFirstName;
+    private string _firstName;
     private string _surname;
     private int _hours;
     private string _timeSheetSource;
@@ -27,9 +27,9 @@ public class Person : INotifyPropertyChanged
         _timesheets = [];
     }
 
-    public Person(string firstFirstName, string surname, int hours, string timeSheetSource)
+    public Person(string firstName, string surname, int hours, string timeSheetSource)
     {
-        _firstFirstName = firstFirstName;
+        _firstName = firstName;
         _surname = surname;
         _hours = hours;
         _timeSheetSource = timeSheetSource;
@@ -40,10 +40,10 @@ public class Person : INotifyPropertyChanged
 
     public string FirstName
     {
-        get => _firstFirstName;
+        get => _firstName;
         set
         {
-            _firstFirstName = value;
+            _firstName = value;
             OnPropertyChanged(nameof(FirstName));
         }
     }
@@ -123,7 +123,7 @@ public class Person : INotifyPropertyChanged
 
     public override string ToString()
     {
-        return _firstFirstName;
+        return _firstName;
     }
 
     public Timesheet? GetTimeSheetByMonth(string month)
