@@ -70,7 +70,7 @@ namespace SelleRix.Service
                 person.RemoveShift(shift);
             _shifts.Remove(shift);
         }
-        public void SetPeronssForShift(Shift shift, IEnumerable<Person> persons)
+        public void SetPersonsForShift(Shift shift, IEnumerable<Person> persons)
         {
             // Old persons are unlinked before ClearPersons, because after clearing there is no
             // record of whom to unlink.

@@ -35,7 +35,7 @@ public partial class ShiftPersonSelector : Window
         }
 
         // An empty selection still reaches the service, as an empty list.
-        _appService.ShiftService.SetPeronssForShift(_model, list);
+        _appService.ShiftService.SetPersonsForShift(_model, list);
         Close();
     }
 }
