@@ -61,7 +61,7 @@ public class TimesheetTests(StandInFixture standIn) : IClassFixture<StandInFixtu
     private static void Generate(Window window)
     {
         window.Click("ButtonGenerateTimesheets");
-        var progress = window.Find<ProgressBar>("ProgressbarCalculaion");
+        var progress = window.Find<ProgressBar>("ProgressbarCalculation");
         var end = DateTime.Now.AddSeconds(60);
         while (progress.IsIndeterminate && DateTime.Now < end)
         {

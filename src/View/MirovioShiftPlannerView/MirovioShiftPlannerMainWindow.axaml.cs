@@ -143,11 +143,11 @@ public partial class MirovioShiftPlannerMainWindow : Window
             // three passes run one after another: calendar only, calendar with random fill (flag
             // true), then purely random.
             _appService.PersonService.ClearTimeSheets();
-            ProgressbarCalculaion.IsIndeterminate = true;
+            ProgressbarCalculation.IsIndeterminate = true;
             await _appService.TimesheetService.GenerateGoogleTimeSheets(_appService.PersonService.GetGoogleTimeSheetList(), false);
             await _appService.TimesheetService.GenerateGoogleTimeSheets(_appService.PersonService.GetRandomGoogleTimeSheetList(), true);
             await _appService.TimesheetService.GenerateRandomTimeSheets(_appService.PersonService.GetRandomTimeSheetList());
-            ProgressbarCalculaion.IsIndeterminate = false;
+            ProgressbarCalculation.IsIndeterminate = false;
             var rt = TimesheetIO.ExportTimesheets(_appService.PersonService.GetPersonList().ToList());
             // Export returns 1 when writing fails and 2 when building the sheets fails. Any other
             // value shows no message.
@@ -165,7 +165,7 @@ public partial class MirovioShiftPlannerMainWindow : Window
         catch (Exception exception)
         {
             Console.WriteLine(exception);
-            ProgressbarCalculaion.IsIndeterminate = false;
+            ProgressbarCalculation.IsIndeterminate = false;
             ViewService.ShowGeneralError(this).ErrorText = "There was an error creating the timesheets.";
         }
         
@@ -211,7 +211,7 @@ public partial class MirovioShiftPlannerMainWindow : Window
             _calcRunning = false;
             ViewModeCalcRunning();
             ButtonStartCalculation.Content = "Start calculation";
-            ProgressbarCalculaion.IsIndeterminate = false;
+            ProgressbarCalculation.IsIndeterminate = false;
             _cts.Cancel();
             return;
         }
@@ -228,7 +228,7 @@ public partial class MirovioShiftPlannerMainWindow : Window
         ViewModeCalcRunning();
         _cancelCalculation = _cts.Token;
         ButtonStartCalculation.Content = "Stop calculation";
-        ProgressbarCalculaion.IsIndeterminate = true;
+        ProgressbarCalculation.IsIndeterminate = true;
 
         // The calculation runs on a thread-pool task so the UI thread stays free. Stop only
         // signals the token, so the task ends when StartCalculation next checks it.
@@ -247,7 +247,7 @@ public partial class MirovioShiftPlannerMainWindow : Window
             if (cts != _cts) return;
             _calcRunning = false;
             ViewModeCalcRunning();
-            ProgressbarCalculaion.IsIndeterminate = false;
+            ProgressbarCalculation.IsIndeterminate = false;
             ButtonStartCalculation.Content = "Start calculation";
         });
 
