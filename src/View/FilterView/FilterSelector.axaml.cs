@@ -40,7 +40,7 @@ public partial class FilterSelector : Window
             },
             {
                 "IfShiftThenShift", (_appService.FilterService.FilterIfShiftThenShift,
-                    IfShiftThenShiftInRowSelected)
+                    FilterIfShiftThenShiftSelected)
             },
             {
                 "MaxDays", (_appService.FilterService.FilterMaxDays,
@@ -83,10 +83,8 @@ public partial class FilterSelector : Window
 
     private void SetParameters()
     {
-        List<Person> personList = CheckComboBoxPersonSelector.SelectedItems.Cast<Person>().Select(person => person)
-            .ToList();
-        List<Person> secondaryPersonList = CheckComboBoxPersonParameterSelector.SelectedItems.Cast<Person>()
-            .Select(person => person).ToList();
+        List<Person> personList = CheckComboBoxPersonSelector.SelectedItems.Cast<Person>().ToList();
+        List<Person> secondaryPersonList = CheckComboBoxPersonParameterSelector.SelectedItems.Cast<Person>().ToList();
         int shift1 = ComboBoxShift1.SelectedIndex;
         int shift2 = ComboBoxShift2.SelectedIndex;
         // TryParse leaves 0 when the text is empty or not a number, so those inputs reach the
@@ -113,7 +111,7 @@ public partial class FilterSelector : Window
         TextBoxHoursInRow.IsEnabled = true;
     }
     
-    private void IfShiftThenShiftInRowSelected()
+    private void FilterIfShiftThenShiftSelected()
     {
         ComboBoxShift1.IsEnabled = true;
         ComboBoxShift2.IsEnabled = true;
