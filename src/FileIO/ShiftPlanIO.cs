@@ -43,21 +43,21 @@ public static class ShiftPlanIO
 
         canvas.Clear(SKColors.White);
         
-        using (var titlePaint = new SKFont(typeface))
+        using (var headingFont = new SKFont(typeface))
         {
-            titlePaint.Size = 40; 
+            headingFont.Size = 40; 
         
             string blackText = "Schichtplan ";
             string grayText = "IT-Service";
 
-            float blackTextWidth = titlePaint.MeasureText(blackText);
+            float blackTextWidth = headingFont.MeasureText(blackText);
             float startX = 50;
             float startY = 100;
 
-            canvas.DrawText(blackText, startX, startY, titlePaint, paintBlack);
+            canvas.DrawText(blackText, startX, startY, headingFont, paintBlack);
             // The gray part starts where the measured black part ends, so the two read as one
             // line.
-            canvas.DrawText(grayText, startX + blackTextWidth, startY, titlePaint, paintGray);
+            canvas.DrawText(grayText, startX + blackTextWidth, startY, headingFont, paintGray);
         }
         
         var weekdays = new[] { "Montag", "Dienstag", "Mittwoch", "Donnerstag", "Freitag" };

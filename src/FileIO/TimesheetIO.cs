@@ -103,9 +103,9 @@ public static class TimesheetIO
                     worksheet.Cells[10, 4].Value = monthGerman;
                     worksheet.Cells[10, 6].Value = year;
 
-                    string monthAsString = lastDay < 10 ? $"0{lastDay}" : $"{lastDay}";
+                    string formattedLastDay = lastDay < 10 ? $"0{lastDay}" : $"{lastDay}";
                     string formattedMonthIndex = monthIndex < 10 ? $"0{monthIndex}" : $"{monthIndex}";
-                    worksheet.Cells[52, 2].Value = $"{monthAsString}.{formattedMonthIndex}.{year}";
+                    worksheet.Cells[52, 2].Value = $"{formattedLastDay}.{formattedMonthIndex}.{year}";
                     
                     foreach (var tupel in timesheet.Value)
                     {

@@ -66,10 +66,10 @@ namespace SelleRix.Service
         {
             // ToList takes a copy because removing from the collection being enumerated would
             // throw.
-            foreach (var planId in _shiftPlans.ToList())
+            foreach (var shiftPlan in _shiftPlans.ToList())
             {
-                _shiftPlans.Remove(planId);
-                _allShiftPlans.Remove(planId);
+                _shiftPlans.Remove(shiftPlan);
+                _allShiftPlans.Remove(shiftPlan);
             }
         }
 

@@ -140,10 +140,8 @@ public class TimesheetService(AppService appService)
 
     public async Task GenerateRandomTimeSheets(List<Person> persons)
     {
-        foreach (var it in persons)
+        foreach (var person in persons)
         {
-            var person = it;
-
             var pattern = GetPattern(person.Hours);
 
             if (pattern.Count == 0)
@@ -176,9 +174,9 @@ public class TimesheetService(AppService appService)
                         continue;
                     }
 
-                    var goneHours = pattern[indexOfPattern];
+                    var patternHours = pattern[indexOfPattern];
 
-                    switch (goneHours)
+                    switch (patternHours)
                     {
                         case 6:
                         {
@@ -380,9 +378,9 @@ public class TimesheetService(AppService appService)
                     continue;
                 }
 
-                var goneHours = pattern[indexOfPattern];
+                var patternHours = pattern[indexOfPattern];
 
-                switch (goneHours)
+                switch (patternHours)
                 {
                     case 6:
                     {
