@@ -12,7 +12,7 @@ public class StartTests
     {
         var window = TestApp.Start();
 
-        Assert.Equal(3, window.FindControl<TabControl>("TabControlRoot")!.ItemCount);
+        Assert.Equal(3, window.Find<TabControl>("TabControlRoot").ItemCount);
         Assert.Equal(File.ReadAllLines("Resources/templates/googleapi.txt"), File.ReadAllLines("Data/googleapi.txt"));
         Assert.Equal("", File.ReadAllText("Data/googleapitoken.txt"));
     }
@@ -36,7 +36,7 @@ public class StartTests
         Assert.Equal("Monday 09:00 - 13:00", loadedShift.ToString());
         Assert.Same(loaded, Assert.Single(loadedShift.Persons));
         Assert.Contains(loaded, service.PersonService.GetRandomTimeSheetList());
-        Assert.Same(loaded, window.FindControl<ListBox>("ListViewPersons")!.Items[0]);
+        Assert.Same(loaded, window.Find<ListBox>("ListViewPersons").Items[0]);
 
         service.PersonService.RemoveShiftFromPerson(loaded, loadedShift);
         window.Close();
